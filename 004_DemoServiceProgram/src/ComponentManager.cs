@@ -20,7 +20,8 @@ namespace DemoServiceProgram
         /// </summary>
         private FileSystemWatcher _fileSystemWatcher = null;
         /// <summary>
-        /// One hash instance per manager; both the watcher callback and CreateInstance use it.
+        /// One hash instance per manager; both the watcher callback and CreateInstance use it, one
+        /// at a time under its lock, since the watcher can raise Changed on several threads at once.
         /// </summary>
         private MD5 _md5 = MD5.Create();
         private string _md5Value = null;
@@ -103,7 +104,8 @@ namespace DemoServiceProgram
             {
                 byte[] assemblyBytes = GetFileCoffBytes(_componentConfig.AssemblyName);
                 //check md5
-                byte[] md = _md5.ComputeHash(assemblyBytes);
+                byte[] md;
+                lock (_md5) md = _md5.ComputeHash(assemblyBytes);
                 string base64 = Convert.ToBase64String(md);
                 // A write often raises several Changed events; comparing against the hash of the
                 // last loaded bytes drops repeats with identical content.
@@ -133,9 +135,9 @@ namespace DemoServiceProgram
 
         private byte[] GetFileCoffBytes(string fullname)
         {
-            // FileShare.None makes the read fail while another process has the file open, instead
-            // of reading a half-written library.
-            using (FileStream file = new FileStream(fullname, FileMode.Open, FileAccess.Read, FileShare.None))
+            // FileShare.Read makes the read fail while a writer has the file open, instead of
+            // reading a half-written library, yet lets the managers of one file read it together.
+            using (FileStream file = new FileStream(fullname, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 byte[] buffer = new byte[file.Length];
                 // Assumes one Read fills the buffer; lengths above int range would not fit.
@@ -153,7 +155,8 @@ namespace DemoServiceProgram
             try
             {
                 byte[] assemblyBytes = _assemblyFileBytes != null ? _assemblyFileBytes : GetFileCoffBytes(_componentConfig.AssemblyName);
-                byte[] md = _md5.ComputeHash(assemblyBytes);
+                byte[] md;
+                lock (_md5) md = _md5.ComputeHash(assemblyBytes);
                 _md5Value = Convert.ToBase64String(md);
                 // Loading from bytes leaves the file unlocked so it can be overwritten, though
                 // each reload adds an assembly that stays in memory.
