@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -10,10 +11,20 @@ namespace DemoServiceProgram.Tests
         [Fact]
         public void InitCreatesLinksAndStartsTheConfiguredChain()
         {
-            using (IsolatedMediator mediator = new IsolatedMediator(Files.ProgramConfig))
+            // Started from another working folder, as a service is.
+            string workingFolder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Path.GetTempPath();
+            try
             {
-                Assert.Equal(new[] { "Reader@ClassLibrary1>Processor", "Processor@ClassLibrary1>Dispatcher", "Dispatcher@ClassLibrary1>" }, mediator.Probe.Chain());
-                Assert.StartsWith("Created MyObject in ClassLibrary1 No. ", mediator.Probe.NextData("Dispatcher"));
+                using (IsolatedMediator mediator = new IsolatedMediator(Files.ProgramConfig))
+                {
+                    Assert.Equal(new[] { "Reader@ClassLibrary1>Processor", "Processor@ClassLibrary1>Dispatcher", "Dispatcher@ClassLibrary1>" }, mediator.Probe.Chain());
+                    Assert.StartsWith("Created MyObject in ClassLibrary1 No. ", mediator.Probe.NextData("Dispatcher"));
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = workingFolder;
             }
         }
 

@@ -26,8 +26,8 @@ namespace DemoServiceProgram
         private MD5 _md5 = MD5.Create();
         private string _md5Value = null;
         /// <summary>
-        /// Relative assembly names are watched in the directory of the assembly that called the
-        /// constructor.
+        /// Relative assembly names are watched and read in the directory of the assembly that
+        /// called the constructor.
         /// </summary>
         private readonly string _defaultPath = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
         private byte[] _assemblyFileBytes = null;
@@ -102,7 +102,7 @@ namespace DemoServiceProgram
         {
             try
             {
-                byte[] assemblyBytes = GetFileCoffBytes(_componentConfig.AssemblyName);
+                byte[] assemblyBytes = GetFileCoffBytes(Path.Combine(_fileSystemWatcher.Path, _fileSystemWatcher.Filter));
                 //check md5
                 byte[] md;
                 lock (_md5) md = _md5.ComputeHash(assemblyBytes);
@@ -154,7 +154,7 @@ namespace DemoServiceProgram
         {
             try
             {
-                byte[] assemblyBytes = _assemblyFileBytes != null ? _assemblyFileBytes : GetFileCoffBytes(_componentConfig.AssemblyName);
+                byte[] assemblyBytes = _assemblyFileBytes != null ? _assemblyFileBytes : GetFileCoffBytes(Path.Combine(_fileSystemWatcher.Path, _fileSystemWatcher.Filter));
                 byte[] md;
                 lock (_md5) md = _md5.ComputeHash(assemblyBytes);
                 _md5Value = Convert.ToBase64String(md);

@@ -151,13 +151,14 @@ namespace DemoServiceProgram
                 newComponent.Name = e.ComponentConfiguration.Name;
                 newComponent.Downstreams = e.ComponentConfiguration.Downstreams;
                 // Resolved against the current list, which still holds the old instance; a
-                // component naming itself is removed by the helper.
+                // component naming itself gets that old instance here, removed below.
                 newComponent.DownstreamComponents = GetDownsteamComponents(newComponent);
                 message.AppendLine("\tre-created component");
                 IComponent oldComponent = GetComponentByName(e.ComponentConfiguration.Name);
                 // If no running component has this name, the new instance is discarded without
                 // being started.
                 if (null == oldComponent) return;
+                newComponent.DownstreamComponents.Remove(oldComponent);
 
                 //stop the old one
                 oldComponent.Stop();
