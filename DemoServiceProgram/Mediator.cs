@@ -89,15 +89,14 @@ namespace DemoServiceProgram
                 // that appears later in the configuration.
                 foreach (IComponent com in ComponentList)
                 {
-                    component = com;
-                    downstreams = GetDownsteamComponents(component);
+                    downstreams = GetDownsteamComponents(com);
                     // Components with no resolvable downstreams never subscribe to AfterBusiness,
                     // so their output goes nowhere.
                     if (downstreams != null && downstreams.Count > 0)
                     {
-                        component.DownstreamComponents = downstreams;
-                        component.AfterBusiness += new EventHandler<ComponentDataEventArgs>(Component_AfterBusiness);
-                        Console.WriteLine("\tRegistered component: {0} downstreams:{1}", component.Name, component.Downstreams);
+                        com.DownstreamComponents = downstreams;
+                        com.AfterBusiness += new EventHandler<ComponentDataEventArgs>(Component_AfterBusiness);
+                        Console.WriteLine("\tRegistered component: {0} downstreams:{1}", com.Name, com.Downstreams);
                     }
                 }
 
